@@ -42,6 +42,21 @@ namespace AspNetScopes.Framework
 
 	}
 
+	/// <summary>
+	/// Name and argument of the action that a handler runs for.
+	/// </summary>
+	public class ActionArgs : EventArgs
+	{
+		public string ActionName { get; private set; }
+		public object ActionData { get; private set; }
+
+		internal ActionArgs(string actionName, object actionData)
+		{
+			ActionName = actionName;
+			ActionData = actionData;
+		}
+	}
+
 	public class ItemBinder
 	{
 		internal DataBindArgs _parentArgs;

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using AspNetScopes.HtmlParsing;
 using System.Web;
+using ParserError = AspNetScopes.HtmlParsing.ParserError;
 
 namespace AspNetScopes.Framework.Internal
 {
