@@ -108,7 +108,6 @@ namespace AspNetScopes.Tests
 		public void ChildNotifiesParentHandlerOfItsScope()
 		{
 			BookPage page = new BookPage();
-			page.Get();
 			Assert.Contains("AspNetScopes.Action('0-detail', 'Close', 1)", page.Get());
 			Dictionary<string, string> refreshed = page.Post("0-detail", "Close", "1");
 			Assert.Equal(new[] { "Closed 1" }, page.Log);

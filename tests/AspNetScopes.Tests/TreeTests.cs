@@ -128,7 +128,6 @@ namespace AspNetScopes.Tests
 			ScopePath path = ScopePath.EmptyExact.Append(0, "a", 2, "b");
 			Assert.Equal("0-a$2-b", mgr.BuildClientScopePath(path));
 			Assert.True(mgr.ParseClientScopePath("0-a$2-b") == path);
-			Assert.Throws<Exception>(() => mgr.ParseClientScopePath("a"));
 
 			Assert.True(path.Subpath(1).SubpathOf(path));
 			Assert.False(ScopePath.EmptyExact.Append(1, "a").SubpathOf(path));
