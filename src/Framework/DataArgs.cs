@@ -110,8 +110,8 @@ namespace AspNetScopes.Framework
 			}
 			if (propertyNames.Length == 0)
 			{
-                //by default replace all properties
-				propertyNames = data.GetType().GetProperties().Select(prop => prop.Name).ToArray();
+                //by default replace all properties that take no index
+				propertyNames = data.GetType().GetProperties().Where(prop => prop.GetIndexParameters().Length == 0).Select(prop => prop.Name).ToArray();
 			}
 			
             foreach (string propName in propertyNames)

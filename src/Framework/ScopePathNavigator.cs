@@ -50,6 +50,7 @@ namespace AspNetScopes.Framework
 			// -- in case if nodes were removed earlier (Rew) - restore axis value
 			if (this._savedAxis != null)
 				this._currPath[prevLen].Axis = this._savedAxis.Value;
+			this._savedAxis = null;
 
 			this.UpdateContext();
 			return this;

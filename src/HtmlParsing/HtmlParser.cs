@@ -76,8 +76,8 @@ namespace AspNetScopes.HtmlParsing
                 {
                     ReadStartElement();
                     // Script bodies are consumed whole here so a '<' inside script code is not
-                    // taken as the start of a tag.
-                    if (String.Compare(Name, "script", true) == 0)
+                    // taken as the start of a tag; a self-closing script has no body.
+                    if (!IsEmptyElement && String.Compare(Name, "script", true) == 0)
                     {
                         ReadScriptBlock();
                     }

@@ -119,9 +119,9 @@ namespace AspNetScopes.Tests
 		{
 			BookPage page = new BookPage();
 			page.Get();
-			Dictionary<string, string> refreshed = page.Post("0-list$1-item", "Pick", "13");
+			Dictionary<string, string> refreshed = page.Post("0-list$1-item", "Pick", "13 é");
 			Assert.Equal(new Dictionary<string, string> {
-				{ "0-detail", "<b>13</b><i onclick=\"AspNetScopes.Action('0-detail', 'Close', 1)\"></i>" } }, refreshed);
+				{ "0-detail", "<b>13 é</b><i onclick=\"AspNetScopes.Action('0-detail', 'Close', 1)\"></i>" } }, refreshed);
 		}
 
 		[Fact]

@@ -12,6 +12,7 @@ namespace AspNetScopes.Tests
 		{
 			public string Title { get; set; }
 			public int Year { get; set; }
+			public string this[int i] { get { return Title; } }
 		}
 
 		[Fact]
@@ -36,7 +37,7 @@ namespace AspNetScopes.Tests
 						foreach (Book book in books)
 						{
 							args.NewItemBinding();
-							args.CurrBinder.Replace(book, "Title");
+							args.CurrBinder.Replace(book);
 							args.CurrBinder.Replace(ctl.Scopes.CurrentPath.Context.Params);
 						}
 					}, "list");
@@ -100,8 +101,8 @@ namespace AspNetScopes.Tests
 		[Fact]
 		public void NavigatorMovesBetweenContexts()
 		{
-			RenderScopeContext[] seen = new RenderScopeContext[3];
-			TestControl.Render(new TestControl("<div scope=\"list\"><div scope=\"item\"></div></div>",
+			RenderScopeContext[] seen = new RenderScopeContext[4];
+			TestControl.Render(new TestControl("<div scope=\"list\"><div scope=\"item\"><div scope=\"leaf\"></div></div></div>",
 				(ctl, model) =>
 				{
 					model.SetDataBind(args => { args.NewItemBinding(); args.NewItemBinding(); }, "list");
@@ -111,6 +112,7 @@ namespace AspNetScopes.Tests
 						seen[0] = nav.Context;
 						seen[1] = nav.Rew(1).Context;
 						seen[2] = nav.Fwd("item").Context;
+						seen[3] = nav.Fwd("leaf").Context;
 						Assert.Throws<ClientFault>(() => ctl.Scopes.CurrentPath.Rew(3));
 						Assert.Throws<ClientFault>(() => ctl.Scopes.CurrentPath.Fwd("none"));
 						Assert.Throws<ClientFault>(() => ctl.Scopes.CurrentPath.Fwd());
@@ -119,6 +121,7 @@ namespace AspNetScopes.Tests
 			Assert.Equal("0-list$1-item", seen[0].ScopeClientID);
 			Assert.Equal("0-list", seen[1].ScopeClientID);
 			Assert.Same(seen[0], seen[2]);
+			Assert.Equal("0-list$1-item$0-leaf", seen[3].ScopeClientID);
 		}
 
 		[Fact]
@@ -139,7 +142,7 @@ namespace AspNetScopes.Tests
 		public void ParserReadsNodeKinds()
 		{
 			HtmlParser parser = new HtmlParser(
-				"<!DOCTYPE html><p id='x' hidden>t</p><br/><!--c--><![CDATA[d]]><script>a<b</script>");
+				"<!DOCTYPE html><p id='x' hidden>t</p><br/><script src='s'/><!--c--><![CDATA[d]]><script>a<b</script>");
 			var kinds = new System.Collections.Generic.List<string>();
 			while (parser.ReadNextNode())
 			{
@@ -151,7 +154,7 @@ namespace AspNetScopes.Tests
 				}
 			}
 			Assert.Equal(new[] { "Doctype:html", "Element:p", "Text:t", "EndElement:p", "Element:br/",
-				"Comment:c", "CDATA:d", "ScriptBlock:a<b" }, kinds);
+				"Element:script/", "Comment:c", "CDATA:d", "ScriptBlock:a<b" }, kinds);
 			Assert.Throws<ParserError>(() => new HtmlParser("<p").ReadNextNode());
 		}
 	}

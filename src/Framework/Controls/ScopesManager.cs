@@ -130,7 +130,7 @@ namespace AspNetScopes.Framework.Controls
 		{
 			MemoryStream stream = new MemoryStream();
 			new ScopeTreeRenderer().RenderScopeStructure(scopePath, scopeNode, stream, includeStartEndTags, true);
-			return Encoding.ASCII.GetString(stream.ToArray());
+			return Encoding.UTF8.GetString(stream.ToArray());
 		}
 	}
 }

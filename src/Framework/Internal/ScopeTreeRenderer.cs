@@ -204,7 +204,7 @@ namespace AspNetScopes.Framework.Internal
 			}
 
 			// -----------------
-			byte[] bHtml = Encoding.ASCII.GetBytes(html);
+			byte[] bHtml = Encoding.UTF8.GetBytes(html);
 			stream.Write(bHtml, 0, bHtml.Length);
 		}
 
@@ -227,7 +227,7 @@ namespace AspNetScopes.Framework.Internal
 			}
 			startTag.Append(">");
 
-			byte[] bDivStart = Encoding.ASCII.GetBytes(startTag.ToString());
+			byte[] bDivStart = Encoding.UTF8.GetBytes(startTag.ToString());
 			stream.Write(bDivStart, 0, bDivStart.Length);
 		}
 
