@@ -93,7 +93,6 @@ namespace AspNetScopes.Framework.Internal
 			for (int i = 0; i < path.Length; i++)
             {
                 bool found = false;
-                var pathElement = path[i].Name;
 
                 foreach (var childNode in currNode.ChildNodes.OfType<TreeNodeScope>())
 				{
