@@ -36,7 +36,7 @@ namespace AspNetScopes.Tests
 			public Dictionary<string, string> Post(string scope, string action, string argument)
 			{
 				string json = Request(new NameValueCollection {
-					{ "AspNetScopes_Scope", scope }, { "AspNetScopes_Action", action }, { "AspNetScopes_Argument", argument } }, false);
+					{ ScopesManager.ScopeField, scope }, { ScopesManager.ActionField, action }, { ScopesManager.ArgumentField, argument } }, false);
 				return new JavaScriptSerializer().Deserialize<Dictionary<string, string>>(json);
 			}
 
